@@ -19,11 +19,12 @@ namespace Example
             object records = "";
             int errors;
             int count;
+            int result;
 
             try
             {
                 server.Set_Appserver(args[0], args[1]);
-                int result = server.ProgramLogin(new object[] { args[2], args[3] }, out dataOut, out error);
+                result = server.ProgramLogin(new object[] { args[2], args[3] }, out dataOut, out error);
                 Console.WriteLine("ProgramLogin: " + result + " " + error);
                 if (result != 0)
                     return;

@@ -229,9 +229,10 @@ namespace AppServer
 
         public int progreso(object[] pDataIn, out object[] pDataOut, out string pStError)
         {
-            CheckLogin();
-            int number = Convert.ToInt32(pDataIn[0]);
+            int number;
 
+            CheckLogin();
+            number = Convert.ToInt32(pDataIn[0]);
             if (number < 1 || number > Server.Processes)
             {
                 pDataOut = new object[0];
