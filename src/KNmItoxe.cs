@@ -97,16 +97,10 @@ namespace KNmItoxeBD
 
             catch (TimeoutException ex)
             {
-                // Timeouts are retried once here, the same as connection loss. Any exception from
-                // the retry propagates unconverted.
+                // The server may have applied the delta before the timeout, so it is not sent
+                // again: the channel is rebuilt and the timeout is raised.
                 InicializaServer();
-
-                return_aux = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (return_aux == null)
-                    return DBNull.Value;
-                else
-                    return return_aux;
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + ex.Message);
             }
 
             catch (Exception ex)
@@ -116,8 +110,8 @@ namespace KNmItoxeBD
         }
 
         /// <summary>
-        /// Only this method and AS_ApplyUpdates retry after a timeout. AS_DataRequest,
-        /// AS_GetProviderNames, AS_GetParams and AS_RowRequest retry only after connection loss.
+        /// Only this method retries after a timeout. AS_DataRequest, AS_GetProviderNames,
+        /// AS_GetParams and AS_RowRequest retry only after connection loss.
         /// </summary>
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
@@ -376,12 +370,12 @@ namespace KNmItoxeBD
             catch (CommunicationException ex)
             {
 
-                // Connection loss and timeout do not throw here. They return 0 with the error text
-                // and a p_data_out of 0 rather than an array. Because 0 is not the failure code 1
-                // that InicializaServer checks, a reconnect continues after such a failed login.
+                // Connection loss and timeout do not throw here. They return the failure code 1
+                // with the error text and a p_data_out of 0 rather than an array, so that
+                // InicializaServer raises them.
                 p_data_out = 0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
 
             }
 
@@ -389,7 +383,7 @@ namespace KNmItoxeBD
             {
                 p_data_out =0;
                 p_txtError = ex.Message;
-                return 0;
+                return 1;
             }
 
             catch (Exception ex)
@@ -600,8 +594,9 @@ namespace KNmItoxeBD
         }
 
         /// <summary>
-        /// A retry after connection loss or timeout re-casts the original pDataIN. Output and error
-        /// come only from the second call, and exceptions from that call propagate unconverted.
+        /// A retry after connection loss re-casts the original pDataIN. Output and error come only
+        /// from the second call, and exceptions from that call propagate unconverted. A timeout
+        /// rebuilds the channel and is raised without running the statement again.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -635,10 +630,7 @@ namespace KNmItoxeBD
             catch (TimeoutException ex)
             {
                 InicializaServer();
-                pDataArr2 = (object[])pDataIN;
-                return_aux = com.EjecutarSQL(pDataArr2, out pDataOUTArr, out pStError);
-                pDataOUT = pDataOUTArr;
-                return return_aux; 
+                throw new System.Runtime.InteropServices.COMException(ex.GetType().FullName + "  " + ex.Message);
             }
 
             catch (Exception ex)
@@ -738,12 +730,14 @@ namespace KNmItoxeBD
 
         /// <summary>
         /// The values are stored before the channel is built so that later reconnects reuse them.
-        /// Calling this again discards the current channel and its session.
+        /// Calling this again aborts the current channel and so ends its session.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             com = new ServiceWrapper<KNmItoxeBD.ServiceReference.IKNmItoxeWCF>(valueA, valueB).Channel;
         }
 

@@ -15,6 +15,7 @@ namespace KNmItoxeBD.Tests
             AppServerHost host = AppServerHost.Start(18602, "ana", "secreto");
             KNmItoxe reader = KNmItoxeTests.LogIn(18602, "ana", "secreto");
             KNmItoxe sql = KNmItoxeTests.LogIn(18602, "ana", "secreto");
+            KNmItoxe writer = KNmItoxeTests.LogIn(18602, "ana", "secreto");
             object ownerData = null;
             object param = "";
             object dataOut;
@@ -25,6 +26,10 @@ namespace KNmItoxeBD.Tests
             host.Close();
             host = AppServerHost.Start(18602, "ana", "secreto");
             KNmItoxeTests.LogIn(18602, "ana", "secreto").AS_ApplyUpdates("reconexion", "r1", 0, out errors, ref ownerData);
+
+            // A timed-out update or statement may have run on the server, so it is not sent again.
+            Assert.Throws<COMException>(() => writer.AS_ApplyUpdates("reconexion", "w1", 0, out errors, ref ownerData));
+            Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
 
             Assert.Equal("r1", reader.AS_GetRecords("reconexion", -1, out count, 0, "", ref param, ref ownerData));
             Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
