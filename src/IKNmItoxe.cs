@@ -12,7 +12,7 @@ namespace KNmItoxeBD
     [Guid("3C65F2AB-9809-4F8C-BA7E-85AA9A4FF696")]
     public interface IKNmItoxe
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         /// <summary>
         /// A return value of 1 is the code the bridge treats as a failed login when it logs in

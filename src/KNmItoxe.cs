@@ -39,8 +39,8 @@ namespace KNmItoxeBD
         /// Endpoint settings remembered by Set_Appserver so that InicializaServer can rebuild the
         /// channel with the same values.
         /// </summary>
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
 
         /// <summary>
@@ -722,7 +722,7 @@ namespace KNmItoxeBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
 
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
@@ -732,13 +732,13 @@ namespace KNmItoxeBD
         /// The values are stored before the channel is built so that later reconnects reuse them.
         /// Calling this again aborts the current channel and so ends its session.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<KNmItoxeBD.ServiceReference.IKNmItoxeWCF>(valueA, valueB).Channel;
+            com = new ServiceWrapper<KNmItoxeBD.ServiceReference.IKNmItoxeWCF>(host, port).Channel;
         }
 
         private void OnChannelFaulted(object sender, EventArgs e)
