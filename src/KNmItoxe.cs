@@ -116,7 +116,7 @@ namespace KNmItoxeBD
         public object AS_GetRecords(string ProviderName, int Count, out int RecsOut, int Options, string CommandText, ref object Params, ref object OwnerData)
         {
             object[] pDataArr;
-            object result = null;
+            object result;
 
 
             if (CommandText == null)
@@ -126,7 +126,7 @@ namespace KNmItoxeBD
             if (Params is DBNull)
                 Params = "";
 
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
                 pDataArr = (object[])Params;
             else
             {
@@ -532,15 +532,12 @@ namespace KNmItoxeBD
         public int GenerarRMT(object pDataIN)
         {
             object[] pDataArr;
-            int retorno_aux;
 
             try
             {
                 pDataArr = (object[])pDataIN;
 
-                retorno_aux = com.GenerarRMT(pDataArr);
-
-                return retorno_aux;
+                return com.GenerarRMT(pDataArr);
             }
             catch (FaultException ex)
             {
@@ -603,7 +600,6 @@ namespace KNmItoxeBD
             object[] pDataArr;
             object[] pDataOUTArr;
             int return_aux;
-            object[] pDataArr2;
 
             try
             {
@@ -621,8 +617,7 @@ namespace KNmItoxeBD
             catch (CommunicationException ex)
             {
                 InicializaServer();
-                pDataArr2 = (object[])pDataIN;
-                return_aux = com.EjecutarSQL(pDataArr2, out pDataOUTArr, out pStError);
+                return_aux = com.EjecutarSQL((object[])pDataIN, out pDataOUTArr, out pStError);
                 pDataOUT = pDataOUTArr;
                 return return_aux;
             }
