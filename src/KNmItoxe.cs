@@ -24,8 +24,8 @@ namespace KNmItoxeBD
     public class KNmItoxe : IKNmItoxe, IAppServer, IDisposable
     {
         /// <summary>
-        /// This is replaced, not repaired, on every reconnect. Set_Appserver builds a new channel
-        /// and the old one is dropped without being closed.
+        /// This is replaced, not repaired, on every reconnect. Set_Appserver aborts the old channel
+        /// and builds a new one.
         /// </summary>
         private KNmItoxeBD.ServiceReference.IKNmItoxeWCF com;
         /// <summary>

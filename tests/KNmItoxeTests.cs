@@ -21,7 +21,7 @@ namespace KNmItoxeBD.Tests
     }
 
     /// <summary>
-    /// Each job of KNmItoxe, called as a desktop client calls it.
+    /// Each member of KNmItoxe, called as a desktop client calls it.
     /// </summary>
     public class KNmItoxeTests : IClassFixture<ServerFixture>
     {
